@@ -98,7 +98,7 @@ namespace com.rallarex.working.tool
         {
             try
             {
-                string fullname = fullpath.Substring(0, fullpath.LastIndexOf("\\") + 1);
+                string fullname = fullpath.Substring(0, fullpath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 string newname = fullname + YwSerial.NewUUID() + ".tif";
                 File.Copy(fullpath, newname);
                 return newname;

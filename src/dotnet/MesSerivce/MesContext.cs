@@ -1,5 +1,5 @@
 using com.rallarex.working.service;
-using com.rallarex.working.Tool;
+using com.rallarex.working.tool;
 using net.Yw.cmlog.log;
 using System;
 using System.Collections.Generic;
@@ -9,12 +9,12 @@ namespace com.rallarex.working
     public class MesContext
     {
         static Log LOG = LogFactory.getLog(typeof(MesContext));
-        private static HashMap<String, String> cfgKeyVal = null;
-        public static HashMap<String, String> Get_ConfigKeyValMap()
+        private static YwDict<String, String> cfgKeyVal = null;
+        public static YwDict<String, String> Get_ConfigKeyValMap()
         {
             if (cfgKeyVal == null)
             {
-                cfgKeyVal = new HashMap<String, String>();
+                cfgKeyVal = new YwDict<String, String>();
                 ConfigKeyValService cfgService = new ConfigKeyValService("mes_cfg.db");
                 List<ConfigKeyVal> cfgList = cfgService.Get_ConfigKeyValList();
                 if (cfgList != null)
@@ -23,7 +23,7 @@ namespace com.rallarex.working
                     foreach (ConfigKeyVal cfg in cfgList)
                     {
                         LOG.debug("{0} => {1}", cfg.key, cfg.value);
-                        cfgKeyVal.put(cfg.key, cfg.value);
+                        cfgKeyVal.Put(cfg.key, cfg.value);
                     }
                 }
             }
@@ -31,7 +31,7 @@ namespace com.rallarex.working
         }
         public static void Reload_ConfigKeyValMap()
         {
-            cfgKeyVal = new HashMap<String, String>();
+            cfgKeyVal = new YwDict<String, String>();
 
             ConfigKeyValService cfgService = new ConfigKeyValService("mes_cfg.db");
             List<ConfigKeyVal> cfgList = cfgService.Get_ConfigKeyValList();
@@ -41,13 +41,13 @@ namespace com.rallarex.working
                 foreach (ConfigKeyVal cfg in cfgList)
                 {
                     LOG.debug("{0} => {1}", cfg.key, cfg.value);
-                    cfgKeyVal.put(cfg.key, cfg.value);
+                    cfgKeyVal.Put(cfg.key, cfg.value);
                 }
             }
         }
         public static string Get_ConfigValue(string key)
         {
-            return Get_ConfigKeyValMap().get(key);
+            return Get_ConfigKeyValMap().Get(key);
         }
         public static int Set_ConfigValue(string selection, string key, string val)
         {

@@ -21,7 +21,7 @@ namespace com.rallarex.working.service
         static Log LOG = LogFactory.getLog(typeof(YwBaseService));
         protected SQLiteConnection open_conn(string name)
         {
-            string conDbPath0 = @"..\conf\" + name;
+            string conDbPath0 = "../conf/" + name;
             SQLiteConnection m_dbConnection = new SQLiteConnection("Data Source=" + conDbPath0 + ";Version=3;");
             m_dbConnection.Open();
             return m_dbConnection;

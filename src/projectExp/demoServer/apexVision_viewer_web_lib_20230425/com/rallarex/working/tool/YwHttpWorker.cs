@@ -1144,7 +1144,7 @@ namespace com.rallarex.working.tool
                 string savePath = saveDirectory;
                 if (!string.IsNullOrWhiteSpace(orgFileName))
                 {
-                    string f_name = "";
+                    string f_name = orgFileName;
                     string subfix_name = "";
                     int _idx = orgFileName.LastIndexOf(".");
                     if (_idx > 0)
@@ -1368,7 +1368,7 @@ namespace com.rallarex.working.tool
                 string savePath = saveDirectory;
                 if (!string.IsNullOrWhiteSpace(orgFileName))
                 {
-                    string f_name = "";
+                    string f_name = orgFileName;
                     string subfix_name = "";
                     int _idx = orgFileName.LastIndexOf(".");
                     if (_idx > 0)
