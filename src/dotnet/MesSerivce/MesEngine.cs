@@ -193,13 +193,13 @@ namespace com.rallarex.working
             }
             LOG.debug("MesEngine Start ..");
 
+            legalEventNames.AddRange(legalEvent.Split(';'));
+
             fn_InitEngine();
 
             SetApiNotifyCallback(notify);
 
             InjectApiNotifySpeech(speechNotify);
-
-            legalEventNames.AddRange(legalEvent.Split(';'));
 
             return 0;
         }
