@@ -42,10 +42,13 @@ namespace MesService.Tests
                 string userAgent = MesEngine.Get_szUserAgent();
                 Assert.InRange(userAgent.Length, 1, 32);
 
-                Assert.Equal("OK OK", YwHttpWorker.Post(true, server.Url + "api/form", "a", "1", "b", "2"));
+                Assert.Equal("OK OK", YwHttpWorker.Post(true, server.Url + "api/form", "a", "1 & b=中", "b", "2",
+                    "_HEAD_Cookie", "sid=7", "_HEAD_Authorization", "Bearer abc"));
                 LoopbackServer.Request request = server.Next();
-                Assert.Equal("a=1&b=2&szUserAgent=" + userAgent, request.Body);
+                Assert.Equal("a=1+%26+b%3d%e4%b8%ad&b=2&szUserAgent=" + System.Uri.EscapeDataString(userAgent), request.Body);
                 Assert.Equal("application/x-www-form-urlencoded", request.Headers["Content-Type"]);
+                Assert.Equal("sid=7", request.Headers["Cookie"]);
+                Assert.Equal("Bearer abc", request.Headers["Authorization"]);
             }
         }
 
@@ -73,15 +76,19 @@ namespace MesService.Tests
         {
             using (LoopbackServer server = new LoopbackServer((req, resp) => LoopbackServer.Write(resp, req.Method + " answered")))
             {
-                Assert.Equal("GET answered", YwHttpWorker.GetRestful(true, server.Url + "item?id=3", null, "_HEAD_X-Token", "t1"));
+                Assert.Equal("GET answered", YwHttpWorker.GetRestful(true, server.Url + "item?id=3", null, "_HEAD_X-Token", "t1",
+                    "_HEAD_Cookie", "sid=7"));
                 LoopbackServer.Request request = server.Next();
                 Assert.Equal("/item?id=3", request.PathAndQuery);
                 Assert.Equal("t1", request.Headers["X-Token"]);
+                Assert.Equal("sid=7", request.Headers["Cookie"]);
 
                 Assert.Equal("PUT answered", YwHttpWorker.PutRestful(true, server.Url + "item", "{\"v\":2}"));
                 Assert.Equal("{\"v\":2}", server.Next().Body);
-                Assert.Equal("PUT answered", YwHttpWorker.PutRestful(true, server.Url + "item", null, "v", "3"));
-                Assert.Equal("v=3&szUserAgent=" + MesEngine.Get_szUserAgent(), server.Next().Body);
+                Assert.Equal("PUT answered", YwHttpWorker.PutRestful(true, server.Url + "item", null, "v", "3", "_HEAD_Authorization", "Bearer abc"));
+                request = server.Next();
+                Assert.Equal("v=3&szUserAgent=" + MesEngine.Get_szUserAgent(), request.Body);
+                Assert.Equal("Bearer abc", request.Headers["Authorization"]);
 
                 Assert.Equal("DELETE answered", YwHttpWorker.DeleteRestful(true, server.Url + "item/3", null));
                 Assert.Equal("/item/3", server.Next().PathAndQuery);
@@ -93,7 +100,8 @@ namespace MesService.Tests
         {
             using (LoopbackServer server = new LoopbackServer((req, resp) =>
             {
-                resp.ContentType = "image/png; charset=utf-8";
+                resp.ContentType = req.PathAndQuery == "/type" ? "image/png; charset=utf-8" : "image/jpeg";
+                resp.AddHeader("Content-Disposition", "attachment; filename=\"a;b.png\"");
                 LoopbackServer.Write(resp, "raw " + req.Body);
             }))
             {
@@ -101,6 +109,7 @@ namespace MesService.Tests
                 Assert.Equal("k=v", server.Next().Body);
                 Assert.Equal("png", YwHttpWorker.PostFileType(server.Url + "type"));
                 Assert.Equal("szUserAgent=" + MesEngine.Get_szUserAgent(), server.Next().Body);
+                Assert.Equal("jpeg", YwHttpWorker.PostFileType(server.Url + "plain"));
             }
         }
 
@@ -129,11 +138,13 @@ namespace MesService.Tests
                 Assert.Contains("filename=\"b.png\"", request.Body);
                 Assert.Contains("Content-Type: image/png", request.Body);
 
-                pkgVo = YwHttpWorker.PostFile(server.Url + "broken", a);
+                Directory.SetCurrentDirectory(dir);
+                pkgVo = YwHttpWorker.PostFile(server.Url + "broken", "a.txt");
                 Assert.Equal(1000, pkgVo.errorCode);
                 Assert.Equal(0, pkgVo.pkgFileCnt);
                 Assert.Empty(pkgVo.pkgIDs);
                 Assert.Equal("<html>error</html>", pkgVo.pureResponse);
+                Assert.Contains("filename=\"a.txt\"", server.Next().Body);
             }
         }
 
@@ -141,6 +152,8 @@ namespace MesService.Tests
         [InlineData("attachment; filename=\"report.txt\"", "report.txt", "report_1.txt")]
         [InlineData("attachment; filename=\"%E6%8A%A5%E5%91%8A.txt\"", "报告.txt", "报告_1.txt")]
         [InlineData("attachment; filename=\"=?utf-8?B?5oql5ZGK5LiA5LqMLnR4dA==?=\"", "报告一二.txt", "报告一二_1.txt")]
+        [InlineData("attachment; filename=\"%3D%3Futf-8%3FB%3FYeaKpeWRii50eHQ%3D%3F%3D\"", "a报告.txt", "a报告_1.txt")]
+        [InlineData("attachment; filename*=UTF-8''%E6%97%A5%E6%8A%A5.txt", "日报.txt", "日报_1.txt")]
         [InlineData("attachment; filename=\"../../up.txt\"", "up.txt", "up_1.txt")]
         [InlineData(null, "none", "none_1")]
         public void DownloadFileNamesTheFileAfterTheServer(string disposition, string first, string second)
@@ -166,8 +179,23 @@ namespace MesService.Tests
         public void DownloadFileGetKeepsOrTimestampsTheName()
         {
             string dir = TestConf.NewFolder();
-            using (LoopbackServer server = new LoopbackServer((req, resp) => LoopbackServer.Write(resp, "content")))
+            using (LoopbackServer server = new LoopbackServer((req, resp) =>
             {
+                if (req.PathAndQuery == "/missing")
+                {
+                    resp.StatusCode = 404;
+                }
+                else if (req.PathAndQuery == "/download/star")
+                {
+                    resp.AddHeader("Content-Disposition", "attachment; filename*=UTF-8''%E6%97%A5%E6%8A%A5.txt");
+                }
+                LoopbackServer.Write(resp, "content");
+            }))
+            {
+                Assert.Equal("", YwHttpWorker.DownloadFile_Get(server.Url + "missing", dir, true, null));
+                Assert.Equal("", YwHttpWorker.DownloadFile(server.Url + "missing", true, dir));
+                Assert.Empty(Directory.GetFiles(dir));
+                Assert.Equal(Path.Combine(dir, "日报.txt"), YwHttpWorker.DownloadFile_Get(server.Url + "download/star", dir, true, null));
                 Assert.Equal(Path.Combine(dir, "none"), YwHttpWorker.DownloadFile_Get(server.Url + "download/none", dir, true, null));
                 Assert.Equal(Path.Combine(dir, "none_1"), YwHttpWorker.DownloadFile_Get(server.Url + "download/none", dir, true, null));
                 string stamped = YwHttpWorker.DownloadFile_Get(server.Url + "download/a.txt", dir);

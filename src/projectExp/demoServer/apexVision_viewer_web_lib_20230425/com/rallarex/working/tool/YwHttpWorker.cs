@@ -54,7 +54,10 @@ namespace com.rallarex.working.tool
                     string httpRestfullBuilderStr = "";
                     foreach (KeyValuePair<string, string> kv in paramList)
                     {
-                        httpRestfullBuilderStr += string.Format("{0}={1}&",kv.Key, kv.Value);
+                        if (kv.Key.IndexOf("_HEAD_") != 0 && kv.Key.IndexOf("_Authorization_") != 0)
+                        {
+                            httpRestfullBuilderStr += string.Format("{0}={1}&", System.Web.HttpUtility.UrlEncode(kv.Key), System.Web.HttpUtility.UrlEncode(kv.Value));
+                        }
                     }
                     if (httpRestfullBuilderStr.Length > 0 && httpRestfullBuilderStr.Substring(httpRestfullBuilderStr.Length - 1, 1) == "&")
                     {
@@ -67,6 +70,7 @@ namespace com.rallarex.working.tool
                 }
 
                 string AuthorizationStr = "";
+                List<KeyValuePair<string, string>> requestHeads = new List<KeyValuePair<string, string>>();
                 foreach (KeyValuePair<string, string> kv in paramList)
                 {
                     string _key = kv.Key;
@@ -74,7 +78,10 @@ namespace com.rallarex.working.tool
                     if (_key.IndexOf("_HEAD_") == 0)
                     {
                         string hhead = _key.Replace("_HEAD_", "");
-                        content.Headers.Add(hhead, _value);
+                        if (!content.Headers.TryAddWithoutValidation(hhead, _value))
+                        {
+                            requestHeads.Add(new KeyValuePair<string, string>(hhead, _value));
+                        }
                         if (hhead.Equals("Cookie"))
                         {
                             usingCookie = true;
@@ -121,6 +128,10 @@ namespace com.rallarex.working.tool
                 else
                 {
                     client = new HttpClient();
+                }
+                foreach (KeyValuePair<string, string> kv in requestHeads)
+                {
+                    client.DefaultRequestHeaders.Add(kv.Key, kv.Value);
                 }
 
 
@@ -229,7 +240,7 @@ namespace com.rallarex.working.tool
                 if (retHeadStr.Contains("Content-Type"))
                 {
                     retHeadStr = retHeadStr.Substring(retHeadStr.IndexOf("Content-Type"), retHeadStr.Length - retHeadStr.IndexOf("Content-Type"));
-                    retHeadStr = retHeadStr.Substring(retHeadStr.IndexOf("/") + 1, retHeadStr.IndexOf(";") - retHeadStr.IndexOf("/") - 1);
+                    retHeadStr = retHeadStr.Substring(retHeadStr.IndexOf("/") + 1, retHeadStr.IndexOfAny(new char[] { ';', '\r', '\n' }) - retHeadStr.IndexOf("/") - 1);
                     return retHeadStr;
                 }
             }
@@ -339,7 +350,7 @@ namespace com.rallarex.working.tool
             HttpClient client = null;
             try
             {
-                bool usingCookie = false;
+                bool usingCookie = paramList != null && paramList.Exists(kv => kv.Key == "_HEAD_Cookie");
                 if (usingCookie)
                 {
                     HttpClientHandler clientHandler = new HttpClientHandler { UseCookies = false };
@@ -518,11 +529,12 @@ namespace com.rallarex.working.tool
                 }
                 else
                 {
-                    content = new FormUrlEncodedContent(paramList);
+                    content = new FormUrlEncodedContent(paramList.FindAll(kv => kv.Key.IndexOf("_HEAD_") != 0 && kv.Key.IndexOf("_Authorization_") != 0));
                 }
 
 
                 string AuthorizationStr = "";
+                List<KeyValuePair<string, string>> requestHeads = new List<KeyValuePair<string, string>>();
                 foreach (KeyValuePair<string, string> kv in paramList)
                 {
                     string _key = kv.Key;
@@ -530,7 +542,10 @@ namespace com.rallarex.working.tool
                     if (_key.IndexOf("_HEAD_") == 0)
                     {
                         string hhead = _key.Replace("_HEAD_", "");
-                        content.Headers.Add(hhead, _value);
+                        if (!content.Headers.TryAddWithoutValidation(hhead, _value))
+                        {
+                            requestHeads.Add(new KeyValuePair<string, string>(hhead, _value));
+                        }
                         if (hhead.Equals("Cookie"))
                         {
                             usingCookie = true;
@@ -577,6 +592,10 @@ namespace com.rallarex.working.tool
                 else
                 {
                     client = new HttpClient();
+                }
+                foreach (KeyValuePair<string, string> kv in requestHeads)
+                {
+                    client.DefaultRequestHeaders.Add(kv.Key, kv.Value);
                 }
 
 
@@ -678,7 +697,7 @@ namespace com.rallarex.working.tool
             HttpClient client = null;
             try
             {
-                bool usingCookie = false;
+                bool usingCookie = paramList != null && paramList.Exists(kv => kv.Key == "_HEAD_Cookie");
 
                 if (usingCookie)
                 {
@@ -962,7 +981,7 @@ namespace com.rallarex.working.tool
                 filePath = filePath.Replace("\\", "/");
                 uploadStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-                string filename = "";
+                string filename = filePath;
                 int fileLength = (int)uploadStream.Length;
                 byte[] fileByteArray = new byte[fileLength];
                 uploadStream.Read(fileByteArray, 0, fileByteArray.Length);
@@ -1084,10 +1103,11 @@ namespace com.rallarex.working.tool
 
                 HttpResponseMessage response = client.PostAsync(requestUri, content).Result;
                 LOG.debug("response={0}", response.ToString());
+                response.EnsureSuccessStatusCode();
 
                 Stream streamToReadFrom = response.Content.ReadAsStreamAsync().Result;
                 // 截取文件名
-                string orgFileName = response.Content.Headers.ContentDisposition != null ? response.Content.Headers.ContentDisposition.FileName.Replace("\"", "") : "";
+                string orgFileName = response.Content.Headers.ContentDisposition != null ? (response.Content.Headers.ContentDisposition.FileName ?? response.Content.Headers.ContentDisposition.FileNameStar ?? "").Replace("\"", "") : "";
                 string orgSubfix = YwFile.GetFileExt(orgFileName);
                 LOG.debug("ContentDisposition.FileName:{0}", orgFileName);
 
@@ -1124,7 +1144,7 @@ namespace com.rallarex.working.tool
                     {
                         _eidx = orgFileName.LastIndexOf("?=");
 
-                        _sublen = orgFileName.Length - 10;
+                        _sublen = orgFileName.Length - 12;
                         _eidxlen = orgFileName.Length - 2;
                     }
                     if (_fidx == 0 && _eidx == _eidxlen )
@@ -1306,10 +1326,11 @@ namespace com.rallarex.working.tool
                 }
 
                 HttpResponseMessage response = client.GetAsync(requestUri).Result;
+                response.EnsureSuccessStatusCode();
 
                 Stream streamToReadFrom = response.Content.ReadAsStreamAsync().Result;
                 // 截取文件名
-                string orgFileName = response.Content.Headers.ContentDisposition != null ? response.Content.Headers.ContentDisposition.FileName : "";
+                string orgFileName = response.Content.Headers.ContentDisposition != null ? (response.Content.Headers.ContentDisposition.FileName ?? response.Content.Headers.ContentDisposition.FileNameStar ?? "") : "";
                 LOG.debug("ContentDisposition.FileName:{0}", orgFileName);
 
                 orgFileName = System.Web.HttpUtility.UrlDecode(orgFileName);
@@ -1345,7 +1366,7 @@ namespace com.rallarex.working.tool
                     {
                         _eidx = orgFileName.LastIndexOf("?=");
 
-                        _sublen = orgFileName.Length - 10;
+                        _sublen = orgFileName.Length - 12;
                         _eidxlen = orgFileName.Length - 2;
                     }
                     if (_fidx == 0 && _eidx == _eidxlen)
