@@ -49,10 +49,5 @@ namespace net.Yw.cmlog.log
         {
             return new Log(type);
         }
-
-        public static Log getLog<T>(Type type)
-        {
-            return new Log(type);
-        }
     }
 }

@@ -14,15 +14,10 @@ namespace com.rallarex.working.tool
     public class YwHttpWorker
     {
 
-        private static Log LOG = LogFactory.getLog<YwHttpWorker>(typeof(YwHttpWorker));
+        private static Log LOG = LogFactory.getLog(typeof(YwHttpWorker));
 
         private static Encoding utf8 = Encoding.GetEncoding("UTF-8");
         private static Encoding gbk = Encoding.GetEncoding("GBK");
-
-        private static System.Net.Security.RemoteCertificateValidationCallback okInStance1;
-        private static System.Net.Security.RemoteCertificateValidationCallback okInStance;
-        private static System.Net.Security.RemoteCertificateValidationCallback okInStance3;
-        private static System.Net.Security.RemoteCertificateValidationCallback okInStance2;
 
         public static string Post(string url, string restfullJson, List<KeyValuePair<string, string>> paramList)
         {
@@ -96,7 +91,6 @@ namespace com.rallarex.working.tool
 
                     if (_key.IndexOf("_ContentType_") == 0)
                     {
-                        string ctype = _key.Replace("_ContentType_", "");
                         if (string.IsNullOrWhiteSpace(_value))
                         {
                             _value = "application/json; charset=UTF-8";
@@ -283,8 +277,7 @@ namespace com.rallarex.working.tool
                 paramList.Add(kv);
             }
 
-            string retstr = Post(url, restfullJson, paramList);
-            return retstr;
+            return Post(url, restfullJson, paramList);
         }
 
         public static string Post(string url, params string[] param)
@@ -328,7 +321,6 @@ namespace com.rallarex.working.tool
             {
                 return Post(url, restfullJson, paramList);
             }
-            PostCallBackDelegate pcb = cb;
             int tid = Thread.CurrentThread.ManagedThreadId;
 
             Thread th = new Thread(delegate(object obj)
@@ -339,7 +331,7 @@ namespace com.rallarex.working.tool
             });
             th.Name = "HttpWorker." + tid;
             th.IsBackground = true;
-            th.Start(pcb);
+            th.Start(cb);
             return "";
         }
 
@@ -390,7 +382,6 @@ namespace com.rallarex.working.tool
 
                     if (_key.IndexOf("_ContentType_") == 0)
                     {
-                        string ctype = _key.Replace("_ContentType_", "");
                         if (string.IsNullOrWhiteSpace(_value))
                         {
                             _value = "application/octet-stream;charset=UTF-8";
@@ -499,8 +490,7 @@ namespace com.rallarex.working.tool
                 paramList.Add(kv);
             }
 
-            string retstr = Get(url, restfullJson, paramList);
-            return retstr;
+            return Get(url, restfullJson, paramList);
         }
 
 
@@ -560,7 +550,6 @@ namespace com.rallarex.working.tool
 
                     if (_key.IndexOf("_ContentType_") == 0)
                     {
-                        string ctype = _key.Replace("_ContentType_", "");
                         if (string.IsNullOrWhiteSpace(_value))
                         {
                             _value = "application/json; charset=UTF-8";
@@ -686,8 +675,7 @@ namespace com.rallarex.working.tool
                 paramList.Add(kv);
             }
 
-            string retstr = Put(url, restfullJson, paramList);
-            return retstr;
+            return Put(url, restfullJson, paramList);
         }
 
 
@@ -740,7 +728,6 @@ namespace com.rallarex.working.tool
 
                     if (_key.IndexOf("_ContentType_") == 0)
                     {
-                        string ctype = _key.Replace("_ContentType_", "");
                         if (string.IsNullOrWhiteSpace(_value))
                         {
                             _value = "application/json; charset=UTF-8";
@@ -848,8 +835,7 @@ namespace com.rallarex.working.tool
                 paramList.Add(kv);
             }
 
-            string retstr = Delete(url, restfullJson, paramList);
-            return retstr;
+            return Delete(url, restfullJson, paramList);
         }
 
         public delegate void FilePostCallBackDelegate(PkgVo pkgVo);
@@ -877,19 +863,17 @@ namespace com.rallarex.working.tool
             {
                 return PostFile_m(url, filePaths);
             }
-            FilePostCallBackDelegate cbx = cb;
             int tid = Thread.CurrentThread.ManagedThreadId;
 
             Thread th = new Thread(delegate(object obj)
             {
-                PkgVo pkgVo = null;
-                pkgVo = PostFile_m(url, filePaths);
+                PkgVo pkgVo = PostFile_m(url, filePaths);
                 FilePostCallBackDelegate _cb = obj as FilePostCallBackDelegate;
                 _cb(pkgVo);
             });
             th.Name = "HttpWorker." + tid;
             th.IsBackground = true;
-            th.Start(cbx);
+            th.Start(cb);
             return null;
         }
 
@@ -1144,7 +1128,6 @@ namespace com.rallarex.working.tool
                     {
                         _eidx = orgFileName.LastIndexOf("?=");
 
-                        _sublen = orgFileName.Length - 12;
                         _eidxlen = orgFileName.Length - 2;
                     }
                     if (_fidx == 0 && _eidx == _eidxlen )
@@ -1181,8 +1164,8 @@ namespace com.rallarex.working.tool
                     }
                     else
                     {
-                        string _newName2 = YwDateFmt.GetMillisecondsSince1970() + subfix_name;
-                        _thisName = Path.Combine(savePath, _newName2);
+                        string _newName = YwDateFmt.GetMillisecondsSince1970() + subfix_name;
+                        _thisName = Path.Combine(savePath, _newName);
                     }
                     int _numsuffix = 1;
                     while (File.Exists(_thisName))
@@ -1195,8 +1178,8 @@ namespace com.rallarex.working.tool
                         }
                         else
                         {
-                            string _newName2 = YwDateFmt.GetMillisecondsSince1970() + subfix_name;
-                            _thisName = Path.Combine(savePath, _newName2);
+                            string _newName = YwDateFmt.GetMillisecondsSince1970() + subfix_name;
+                            _thisName = Path.Combine(savePath, _newName);
                         }
                         _numsuffix++;
                     }
@@ -1275,8 +1258,7 @@ namespace com.rallarex.working.tool
                 paramList.Add(kv);
             }
 
-            string retstr = DownloadFile_Get_m(url, savePath, useOrgName, cb, paramList);
-            return retstr;
+            return DownloadFile_Get_m(url, savePath, useOrgName, cb, paramList);
         }
         public static string DownloadFile_Get_m(string url, string saveDirectory, bool useOrgName, FileDownloadCallBackDelegate cb, List<KeyValuePair<string, string>> paramList)
         {
@@ -1302,7 +1284,6 @@ namespace com.rallarex.working.tool
 
                     if (_key.IndexOf("_ContentType_") == 0)
                     {
-                        string ctype = _key.Replace("_ContentType_", "");
                         if (string.IsNullOrWhiteSpace(_value))
                         {
                             _value = "application/octet-stream;charset=UTF-8";
@@ -1366,7 +1347,6 @@ namespace com.rallarex.working.tool
                     {
                         _eidx = orgFileName.LastIndexOf("?=");
 
-                        _sublen = orgFileName.Length - 12;
                         _eidxlen = orgFileName.Length - 2;
                     }
                     if (_fidx == 0 && _eidx == _eidxlen)
@@ -1406,8 +1386,8 @@ namespace com.rallarex.working.tool
                     }
                     else
                     {
-                        string _newName2 = YwDateFmt.GetMillisecondsSince1970() + subfix_name;
-                        _thisName = Path.Combine(savePath, _newName2);
+                        string _newName = YwDateFmt.GetMillisecondsSince1970() + subfix_name;
+                        _thisName = Path.Combine(savePath, _newName);
                     }
                     int _numsuffix = 1;
                     while (File.Exists(_thisName))
@@ -1420,8 +1400,8 @@ namespace com.rallarex.working.tool
                         }
                         else
                         {
-                            string _newName2 = YwDateFmt.GetMillisecondsSince1970() + subfix_name;
-                            _thisName = Path.Combine(savePath, _newName2);
+                            string _newName = YwDateFmt.GetMillisecondsSince1970() + subfix_name;
+                            _thisName = Path.Combine(savePath, _newName);
                         }
                         _numsuffix++;
                     }
