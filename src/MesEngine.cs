@@ -125,9 +125,9 @@ namespace com.rallarex.working
         }
         public static bool filterEvent(string eventName)
         {
-            foreach (string eventName0 in legalEventNames)
+            foreach (string legalEventName in legalEventNames)
             {
-                if (!string.IsNullOrEmpty(eventName0) && eventName0.Equals(eventName))
+                if (!string.IsNullOrEmpty(legalEventName) && legalEventName.Equals(eventName))
                 {
                     return true;
                 }
@@ -143,7 +143,7 @@ namespace com.rallarex.working
                 {
                     foreach (IMesEventService service in mesEventService)
                     {
-                        ThreadStart start0 = delegate ()
+                        ThreadStart start = delegate ()
                         {
                             try
                             {
@@ -154,7 +154,7 @@ namespace com.rallarex.working
                                 LOG.error(string.Format("{0} onMesEvent", service), ex);
                             }
                         };
-                        Thread thread = new Thread(start0);
+                        Thread thread = new Thread(start);
                         thread.Name = service.ToString();
                         thread.IsBackground = true;
                         thread.Start();
@@ -170,11 +170,11 @@ namespace com.rallarex.working
                 {
                     foreach (INlsEventService service in nlsEventService)
                     {
-                        ThreadStart start0 = delegate ()
+                        ThreadStart start = delegate ()
                         {
                             service.onNlsEvent(eventName, comUUID, index, ctxObj, "");
                         };
-                        Thread thread = new Thread(start0);
+                        Thread thread = new Thread(start);
                         thread.Name = service.ToString();
                         thread.IsBackground = true;
                         thread.Start();

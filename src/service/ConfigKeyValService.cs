@@ -21,8 +21,8 @@ namespace com.rallarex.working.service
         static Log LOG = LogFactory.getLog(typeof(YwBaseService));
         protected SQLiteConnection open_conn(string name)
         {
-            string conDbPath0 = "../conf/" + name;
-            SQLiteConnection m_dbConnection = new SQLiteConnection("Data Source=" + conDbPath0 + ";Version=3;");
+            string dbPath = "../conf/" + name;
+            SQLiteConnection m_dbConnection = new SQLiteConnection("Data Source=" + dbPath + ";Version=3;");
             m_dbConnection.Open();
             return m_dbConnection;
         }
@@ -62,9 +62,9 @@ namespace com.rallarex.working.service
         static Log LOG = LogFactory.getLog(typeof(ConfigKeyValService));
         public string db { get; set; }
 
-        public ConfigKeyValService(string db0)
+        public ConfigKeyValService(string db)
         {
-            this.db = db0;
+            this.db = db;
         }
 
         /**
@@ -156,14 +156,13 @@ namespace com.rallarex.working.service
         public int Update_ConfigKeyVal(string selection, string key, string value)
         {
             List<ConfigKeyVal> cfgVal = Get_ConfigKeyValByKey(key);
-            string sql = "";
             if((cfgVal != null && cfgVal.Count == 0) || cfgVal == null)
             {
                 return this.Insert_ConfigKeyVal(selection, key, value);
             }
 
             SQLiteConnection m_dbConnection = open_conn();
-            sql = "Update ConfigKeyVal Set value = @value WHERE key = @key";
+            string sql = "Update ConfigKeyVal Set value = @value WHERE key = @key";
             return this.ExecuteNonQuery(m_dbConnection, sql,
                 new SQLiteParameter("@value", value),
                 new SQLiteParameter("@key", key));
